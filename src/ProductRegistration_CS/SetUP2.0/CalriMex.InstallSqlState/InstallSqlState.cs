@@ -23,7 +23,7 @@ namespace CalriMex.InstallSqlState
 
                 Byte[] scriptBytes = new byte[scriptStream.Length];
                 scriptStream.Position = 0;
-                scriptStream.Read(scriptBytes, 0, (int)(scriptStream.Length));
+                scriptStream.Read(scriptBytes, 0, (int)scriptStream.Length);
                 scriptFile = Encoding.ASCII.GetString(scriptBytes);
                 scriptFile = scriptFile.Replace("CalriMex", dbName);
             }
